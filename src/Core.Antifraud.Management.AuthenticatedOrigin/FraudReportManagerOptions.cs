@@ -1,0 +1,7 @@
+namespace Core.Antifraud.Management
+{
+    public class FraudReportManagerOptions
+    {
+        public string SelfOriginName { get; set; }
+    }
+}

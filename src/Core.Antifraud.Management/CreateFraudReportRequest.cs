@@ -1,0 +1,9 @@
+namespace Core.Antifraud.Management
+{
+    public class CreateFraudReportRequest : UpdateFraudReportRequest
+    {
+        public FraudReportEntityType Type { get; set; }
+
+        public string Value { get; set; }
+    }
+}
