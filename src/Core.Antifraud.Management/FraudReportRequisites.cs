@@ -1,0 +1,4 @@
+namespace Core.Antifraud.Management
+{
+    public record FraudReportRequisites(FraudReportEntityType EntityType, string Value);
+}

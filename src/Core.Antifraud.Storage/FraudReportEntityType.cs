@@ -1,0 +1,12 @@
+namespace Core.Antifraud
+{
+    public enum FraudReportEntityType
+    {
+        Unknown = 0,
+        Inn,
+        Buyer,
+        EWallet,
+        Bank,
+        Receipt
+    }
+}
