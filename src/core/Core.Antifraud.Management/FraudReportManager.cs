@@ -311,11 +311,11 @@ namespace Core.Antifraud.Management
 				await _dbContext.FraudReports
 					.AsNoTracking()
 					.NotDeleted()
-					.Where(x => requisites.Contains(new FraudReportRequisites(x.Type, x.Value)))
+					.Where(x => requisites.Select(r => r.Value).Contains(x.Value))
 					.Select(x => ValueTuple.Create(new FraudReportRequisites(x.Type, x.Value), true))
 					.ToListAsync(ct);
 
-			var results = requisites.FullOuterJoin(exists, i => i, e => e.Item1,
+			var results = requisites.FullOuterJoin(exists.Where(e => requisites.Contains(e.Item1)), i => i, e => e.Item1,
 				(i, e, k) => (new FraudReportRequisites(i.EntityType, i.Value), e.Item2));
 
 			return results.ToImmutableList();
