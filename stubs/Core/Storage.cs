@@ -25,8 +25,6 @@ namespace Core.Storage.EntityFrameworkCore.Http
 {
     public interface IQueryableSortOptions<TEntity, TSortOrder>
     {
-        TSortOrder SortBy { get; }
-        SortOptionsDirection? SortDirection { get; }
         uint Page { get; }
         uint? PageCount { get; }
         uint MinPageCount { get; }
