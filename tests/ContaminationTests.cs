@@ -51,11 +51,24 @@ namespace Core.Antifraud.Tests
         [Fact]
         public async Task CreateNextToARedReportContaminatesTheOtherLinks()
         {
-            var services = Start((X, A), (X, B));
+            var services = Start((X, A), (X, B), (X, C), (B, A), (B, C));
             var manager = services.GetRequiredService<IFraudReportManager>();
             await manager.Create(Request(A.EntityType, A.Value, "red"));
 
             await manager.Create(Request(X.EntityType, X.Value, "green"));
+
+            Assert.Equal("red", (await manager.Get(B)).Level);
+            Assert.Equal("red", (await manager.Get(C)).Level);
+        }
+
+        [Fact]
+        public async Task ContaminateAssociatedSkipsTheLinksThatANestedContaminationReported()
+        {
+            var services = Start((X, A), (X, B), (A, B));
+            var manager = services.GetRequiredService<IFraudReportManager>();
+            await manager.Create(Request(X.EntityType, X.Value, "red"));
+
+            await services.GetRequiredService<IContaminationManager>().ContaminateAssociated(X, "red");
 
             Assert.Equal("red", (await manager.Get(B)).Level);
         }

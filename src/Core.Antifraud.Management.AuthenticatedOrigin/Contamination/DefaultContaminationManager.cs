@@ -29,6 +29,11 @@ namespace Core.Antifraud.Management.Contamination
 
             foreach (var x in reportNotExists)
             {
+                if (await _manager.Exists(x))
+                {
+                    continue;
+                }
+
                 await _manager.Create(new CreateFraudReportRequest
                 {
                     Type = x.EntityType,

@@ -341,6 +341,9 @@ namespace Core.Antifraud.Management
 
 			foreach (FraudReportRequisites by in identifiersToSet)
 			{
+				if (await Exists(by))
+					continue;
+
 				await Create(new CreateFraudReportRequest
 				{
 					Type = by.EntityType,
