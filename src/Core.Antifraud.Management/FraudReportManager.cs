@@ -73,7 +73,7 @@ namespace Core.Antifraud.Management
 		/// <inheritdoc />
 		public async Task<FraudReport> Get(FraudReportRequisites requisites, CancellationToken ct = default)
 		{
-			var id = _idProvider.Get(new FraudReportRequisites(requisites.EntityType, requisites.Value));
+			var id = _idProvider.Get(requisites);
 
 			var entity = await _dbContext.FraudReports
 				.AsNoTracking()
@@ -141,10 +141,10 @@ namespace Core.Antifraud.Management
 			entity.ReporterEmail = _userResolver.CurrentUserEmail;
 			entity.Origin = _options.Value.SelfOriginName;
 
-			var request1 = _mapper.Map<StoredFraudReportRequest>(entity);
-			request1.Id = Guid.NewGuid();
-			request1.CreatedAt = currentDateTime;
-			_dbContext.FraudReportRequests.Add(request1);
+			var requestEntity = _mapper.Map<StoredFraudReportRequest>(entity);
+			requestEntity.Id = Guid.NewGuid();
+			requestEntity.CreatedAt = currentDateTime;
+			_dbContext.FraudReportRequests.Add(requestEntity);
 
 			await _dbContext.SaveChangesAsync();
 
@@ -268,22 +268,16 @@ namespace Core.Antifraud.Management
 
 		public async Task<bool> Exists(Guid id, CancellationToken ct = default)
 		{
-			bool isEsists =
-				await _dbContext.FraudReports
-					.NotDeleted()
-					.AnyAsync(x => x.Id == id, ct);
-
-			return isEsists;
+			return await _dbContext.FraudReports
+				.NotDeleted()
+				.AnyAsync(x => x.Id == id, ct);
 		}
 		
 		public async Task<bool> Exists(FraudReportRequisites requisites, CancellationToken ct = default)
 		{
-			bool isEsists =
-				await _dbContext.FraudReports
-					.NotDeleted()
-					.AnyAsync(x => x.Type == requisites.EntityType && x.Value == requisites.Value, ct);
-
-			return isEsists;
+			return await _dbContext.FraudReports
+				.NotDeleted()
+				.AnyAsync(x => x.Type == requisites.EntityType && x.Value == requisites.Value, ct);
 		}
 
 		public async Task<IReadOnlyCollection<(Guid, bool)>> Exists(IReadOnlyCollection<Guid> ids,
@@ -316,7 +310,7 @@ namespace Core.Antifraud.Management
 					.ToListAsync(ct);
 
 			var results = requisites.FullOuterJoin(exists.Where(e => requisites.Contains(e.Item1)), i => i, e => e.Item1,
-				(i, e, k) => (new FraudReportRequisites(i.EntityType, i.Value), e.Item2));
+				(i, e, k) => (i, e.Item2));
 
 			return results.ToImmutableList();
 		}
@@ -339,15 +333,15 @@ namespace Core.Antifraud.Management
 				.Where(x => x.Item2 == false)
 				.Select(x => x.Item1);
 
-			foreach (FraudReportRequisites by in identifiersToSet)
+			foreach (FraudReportRequisites identifier in identifiersToSet)
 			{
-				if (await Exists(by))
+				if (await Exists(identifier))
 					continue;
 
 				await Create(new CreateFraudReportRequest
 				{
-					Type = by.EntityType,
-					Value = by.Value,
+					Type = identifier.EntityType,
+					Value = identifier.Value,
 					Description = $"Заражение от {requisites.EntityType} {requisites.Value} (уровень {level}).",
 					Level = level
 				});
