@@ -25,19 +25,19 @@ namespace Core.Antifraud.Management.Contamination
             }
             
             var associatedFraudReportRequisites = await _netRetriever.GetAssociated(requisites);
-            var reportNotExists = (await _manager.Exists(associatedFraudReportRequisites)).Where(x => !x.Item2).Select(x =>x.Item1);
+            var unreportedRequisites = (await _manager.Exists(associatedFraudReportRequisites)).Where(x => !x.Item2).Select(x =>x.Item1);
 
-            foreach (var x in reportNotExists)
+            foreach (var unreported in unreportedRequisites)
             {
-                if (await _manager.Exists(x))
+                if (await _manager.Exists(unreported))
                 {
                     continue;
                 }
 
                 await _manager.Create(new CreateFraudReportRequest
                 {
-                    Type = x.EntityType,
-                    Value = x.Value,
+                    Type = unreported.EntityType,
+                    Value = unreported.Value,
                     Description = $"Заражение от {requisites.EntityType} {requisites.Value} (уровень {level}).",
                     Level = level
                 });
